@@ -387,14 +387,15 @@ namespace SubwayClashRemastered
             public override void OnPageStarted(WebView view, string url, Android.Graphics.Bitmap favicon)
             {
                 // The page stays hidden while it loads and is shown, with the spinner removed,
-                // once it finishes.
+                // once it finishes, unless OnReceivedError has hidden it.
                 view.Visibility = ViewStates.Invisible;
             }
 
             public override void OnPageFinished(WebView view, string url)
             {
                 MainActivity.spinner.Visibility = ViewStates.Gone;
-                view.Visibility = ViewStates.Visible;
+                if (view.Visibility != ViewStates.Gone)
+                    view.Visibility = ViewStates.Visible;
                 base.OnPageFinished(view, url);
             }
 

@@ -1,0 +1,11 @@
+using Android.App;
+
+namespace SubwayClashRemastered
+{
+    /// <summary>
+    /// The apps dialog that the floating button opens.
+    /// </summary>
+    public class AppsFragment : DialogFragment
+    {
+    }
+}
