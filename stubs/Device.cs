@@ -35,8 +35,8 @@ namespace Android.App
 
         public static void Reset()
         {
-            OS.Looper.queue.Clear();
-            OS.Looper.now = 0;
+            OS.Looper.Queue.Clear();
+            OS.Looper.Now = 0;
             Toast.Shown.Clear();
             Connectivity.NetworkAccess = NetworkAccess.Internet;
             InterstitialAd.Last = null;
@@ -69,21 +69,21 @@ namespace Android.OS
 
     public static class Looper
     {
-        internal static readonly List<(long Due, Action Run, object Owner)> queue = new List<(long, Action, object)>();
-        internal static long now;
+        internal static readonly List<(long Due, Action Run, object Owner)> Queue = new List<(long, Action, object)>();
+        internal static long Now;
 
-        public static void Post(Action action, long delay = 0, object owner = null) => queue.Add((now + delay, action, owner));
+        public static void Post(Action action, long delay = 0, object owner = null) => Queue.Add((Now + delay, action, owner));
 
-        internal static void Remove(object owner) => queue.RemoveAll(q => q.Owner == owner);
+        internal static void Remove(object owner) => Queue.RemoveAll(q => q.Owner == owner);
 
         public static void Run(long millis = 0)
         {
-            var end = now + millis;
-            while (queue.Count > 0 && queue.Min(q => q.Due) <= end)
+            var end = Now + millis;
+            while (Queue.Count > 0 && Queue.Min(q => q.Due) <= end)
             {
-                var next = queue.OrderBy(q => q.Due).First();
-                queue.Remove(next);
-                now = next.Due;
+                var next = Queue.OrderBy(q => q.Due).First();
+                Queue.Remove(next);
+                Now = next.Due;
                 try
                 {
                     next.Run();
@@ -92,7 +92,7 @@ namespace Android.OS
                 {
                 }
             }
-            now = end;
+            Now = end;
         }
     }
 }
