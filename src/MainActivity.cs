@@ -10,6 +10,7 @@ using Android.Views;
 using Android.Webkit;
 using Android.Widget;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -34,6 +35,8 @@ namespace SubwayClashRemastered
         private AdView adView;
 
         private InterstitialAd mInterstitialAd;
+
+        private Android.OS.Handler backTimer;
 
        
 
@@ -69,6 +72,7 @@ namespace SubwayClashRemastered
         protected override void OnDestroy()
         {
             adView?.Destroy();
+            backTimer?.RemoveCallbacksAndMessages(null);
 
             mInterstitialAd?.Dispose();
 
@@ -148,7 +152,7 @@ namespace SubwayClashRemastered
             adView.LoadAd(adRequest);
 
            
-            var backTimer = new Android.OS.Handler();
+            backTimer = new Android.OS.Handler();
             // After 30000 ms (30 s) the floating button is hidden and a full-screen ad is
             // requested. The handler then drops any pending work and disposes itself, so this runs
             // once.
@@ -239,11 +243,11 @@ namespace SubwayClashRemastered
 
 
 
-                // Every unhandled error closes the activity. Any failure while building or showing
-                // the report is swallowed, so this handler never throws.
-                Toast.MakeText(this, $"There is an error, make sure to connect to the Internet", ToastLength.Long).Show();
+                // Every unhandled error closes the activity. The toast comes last, as it throws on a
+                // thread without a looper; any failure is swallowed, so this handler never throws.
                 Finish();
                 Log.Error("Crash Report", content);
+                Toast.MakeText(this, $"There is an error, make sure to connect to the Internet", ToastLength.Long).Show();
             }
             catch (Exception)
             {
@@ -292,9 +296,9 @@ namespace SubwayClashRemastered
 
             /// <summary>
             /// Caches the ad verdict per URL, so AdBlocker.isAd runs once for each distinct
-            /// address. The ContainsKey check keeps Add from throwing when a URL repeats.
+            /// address. It is concurrent, as the web view intercepts requests on several threads.
             /// </summary>
-            readonly IDictionary<string, bool> mLoadedUrls = new Dictionary<string, bool>();
+            readonly IDictionary<string, bool> mLoadedUrls = new ConcurrentDictionary<string, bool>();
 
 
             public override WebResourceResponse ShouldInterceptRequest(WebView view, IWebResourceRequest request)
@@ -321,7 +325,7 @@ namespace SubwayClashRemastered
                     if (!mLoadedUrls.ContainsKey(url))
                     {
                         ad = AdBlocker.isAd(url);
-                        mLoadedUrls.Add(url, ad);
+                        mLoadedUrls[url] = ad;
                     }
                     else
                     {
@@ -362,7 +366,7 @@ namespace SubwayClashRemastered
                     if (!mLoadedUrls.ContainsKey(url))
                     {
                         ad = AdBlocker.isAd(url);
-                        mLoadedUrls.Add(url, ad);
+                        mLoadedUrls[url] = ad;
                     }
                     else
                     {
