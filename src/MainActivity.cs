@@ -61,8 +61,7 @@ namespace SubwayClashRemastered
             base.OnResume();
             // Any state other than full internet access closes the activity on every resume,
             // including the first one right after OnCreate.
-            var current = Xamarin.Essentials.Connectivity.NetworkAccess;
-            if (current != NetworkAccess.Internet)
+            if (Xamarin.Essentials.Connectivity.NetworkAccess != NetworkAccess.Internet)
             {
                 Toast.MakeText(this, $"Make sure to connect to the Internet", ToastLength.Short).Show();
                 Finish();
@@ -105,10 +104,9 @@ namespace SubwayClashRemastered
             // used.
             Xamarin.Essentials.Platform.Init(this, savedInstanceState);
 
-            Android.Support.V7.App.ActionBar actionBar = SupportActionBar;
             // Hiding the action bar and setting the fullscreen flag gives the game the whole
             // screen.
-            actionBar.Hide();
+            SupportActionBar.Hide();
             Window.AddFlags(WindowManagerFlags.Fullscreen);
 
             SetContentView(Resource.Layout.activity_main);
@@ -123,7 +121,7 @@ namespace SubwayClashRemastered
 
             //Circle Progress Bar
 
-            spinner = (ProgressBar)FindViewById(Resource.Id.spinner);
+            spinner = FindViewById<ProgressBar>(Resource.Id.spinner);
             
 
             //webView Config
@@ -148,8 +146,7 @@ namespace SubwayClashRemastered
 
             adView = FindViewById<AdView>(Resource.Id.adView);
 
-            var adRequest = new AdRequest.Builder().Build();
-            adView.LoadAd(adRequest);
+            adView.LoadAd(new AdRequest.Builder().Build());
 
            
             backTimer = new Android.OS.Handler();
@@ -220,18 +217,15 @@ namespace SubwayClashRemastered
 
         public void AndroidEnvironment_UnhandledExceptionRaiser(object sender, RaiseThrowableEventArgs e)
         {
-            var newExc = new Exception("AndroidEnvironmentUnhandledExceptionRaiser", e.Exception);
-            LogUnhandledException(newExc);
+            LogUnhandledException(new Exception("AndroidEnvironmentUnhandledExceptionRaiser", e.Exception));
         }
         public void TaskSchedulerOnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            var newExc = new Exception("TaskSchedulerOnUnobservedTaskException", e.Exception);
-            LogUnhandledException(newExc);
+            LogUnhandledException(new Exception("TaskSchedulerOnUnobservedTaskException", e.Exception));
         }
         public void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            var newExc = new Exception("CurrentDomainOnUnhandledException", e.ExceptionObject as Exception);
-            LogUnhandledException(newExc);
+            LogUnhandledException(new Exception("CurrentDomainOnUnhandledException", e.ExceptionObject as Exception));
         }
         private void LogUnhandledException(Exception exception)
         {
