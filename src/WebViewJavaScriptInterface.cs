@@ -24,8 +24,8 @@ namespace SubwayClashRemastered
                     var btn = activity.FindViewById<FloatingActionButton>(Resource.Id.fulllygameloadbtn);
                     CoordinatorLayout.LayoutParams p = (CoordinatorLayout.LayoutParams)btn.LayoutParameters;
                     // Clearing the anchor first stops the CoordinatorLayout from re-placing the
-                    // button beside its anchor; -1 means no anchor.
-                    p.AnchorId = -1;
+                    // button beside its anchor.
+                    p.AnchorId = Android.Views.View.NoId;
                     // Layout parameters are reassigned so the changed anchor takes effect.
                     btn.LayoutParameters = p;
                     btn.Visibility = Android.Views.ViewStates.Gone;
