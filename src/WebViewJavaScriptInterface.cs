@@ -36,9 +36,9 @@ namespace SubwayClashRemastered
         {
             private MainActivity that;
             private InterstitialAd _interstitialAd;
-            public AdListener(MainActivity t, InterstitialAd interstitialAd)
+            public AdListener(MainActivity activity, InterstitialAd interstitialAd)
             {
-                that = t;
+                that = activity;
                 _interstitialAd = interstitialAd;
             }
             /// <summary>
